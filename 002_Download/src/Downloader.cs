@@ -6,8 +6,8 @@ using System.Threading.Tasks;
 namespace Download
 {
     /// <summary>
-    /// Wraps DownloadHelper and forwards its events. DownloadAsync finishes only after the helper's
-    /// completion event has set IsComplete.
+    /// Wraps DownloadHelper and forwards its events. DownloadAsync returns once the helper has
+    /// fetched every piece; IsComplete then tells whether the file is whole.
     /// </summary>
     public class Downloader : IDisposable
     {
@@ -46,14 +46,9 @@ namespace Download
             if (_isRunning)
                 throw new InvalidOperationException("正在执行下载操作");
             _isRunning = true;
+            // The helper raises DownloadComplete before it returns, so IsComplete already tells
+            // whether the file is whole; a failed HEAD fetches nothing and leaves it false.
             await _helper.DownloadAsync();
-            // Checks every 500 ms until OnDownloadComplete has set IsComplete.
-            var task = Task.Factory.StartNew(() =>
-            {
-                while (!IsComplete)
-                    System.Threading.Thread.Sleep(500);
-            });
-            await task;
             // FileName and FullName are filled only after a finished download.
             FileName = _helper.FileName;
             FullName = _helper.DownloadedFileName;

@@ -151,7 +151,7 @@ namespace UpdateTool
 
             string dir = Utility.GetCurrentDirectory();
             DirectoryInfo di = new DirectoryInfo(dir);
-            string root = di.Parent.FullName;
+            string root = di.Parent.Parent.FullName;
             string app = Path.Combine(root, "MobilePickerTools.exe");
 
             FileVersionInfo fvi = System.Diagnostics.FileVersionInfo.GetVersionInfo(app);
