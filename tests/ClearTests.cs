@@ -15,10 +15,12 @@ namespace Tests
             // DeleteFolders lowers folder paths and Linux is case-sensitive, so the whole path
             // is lowercase.
             string install = Path.Combine(UpdateServer.NewFolder(), "install");
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string bin = Path.GetDirectoryName(typeof(ClearTests).Assembly.Location);
             string[] keptFiles = { "MobilePickerTools.exe.config", "清水蛙.url", "Uninstall.dat", "Uninstall.exe", "a.pdb", "system/Clear.exe", "icon/i.png", "本地数据/d/data.txt" };
             string[] goneFiles = { "old.dll", "readme.txt", "plugins/p.dll", "cache/deep/c.bin" };
-            foreach (string file in keptFiles.Concat(goneFiles))
+            // Immutable files stand in for files locked on Windows: root can delete anything else.
+            string[] lockedFiles = { "locked.dll", "locked/l.dll" };
+            foreach (string file in keptFiles.Concat(goneFiles).Concat(lockedFiles))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(install, file)));
                 File.WriteAllText(Path.Combine(install, file), file);
@@ -26,13 +28,22 @@ namespace Tests
             File.Copy(Path.Combine(bin, "Clear.exe"), Path.Combine(install, "system/Clear.exe"), true);
             File.Copy(Path.Combine(bin, "MobilePickerTools.exe"), Path.Combine(install, "MobilePickerTools.exe"));
 
-            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(install, "system/Clear.exe") + "\"") { UseShellExecute = false };
-            info.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process clear = Process.Start(info))
-                Assert.True(clear.WaitForExit(30000));
+            string lockedPaths = string.Join(" ", lockedFiles.Select(file => "\"" + Path.Combine(install, file) + "\""));
+            Process.Start("chattr", "+i " + lockedPaths).WaitForExit();
+            try
+            {
+                var info = new ProcessStartInfo("mono", "\"" + Path.Combine(install, "system/Clear.exe") + "\"") { UseShellExecute = false };
+                info.EnvironmentVariables["MONO_IOMAP"] = "all";
+                using (Process clear = Process.Start(info))
+                    Assert.True(clear.WaitForExit(30000));
+            }
+            finally
+            {
+                Process.Start("chattr", "-i " + lockedPaths).WaitForExit();
+            }
 
             Assert.True(File.Exists(Path.Combine(install, "system/hascleared.txt")));
-            foreach (string file in keptFiles)
+            foreach (string file in keptFiles.Concat(lockedFiles))
                 Assert.True(File.Exists(Path.Combine(install, file)), file);
             foreach (string file in goneFiles)
                 Assert.False(File.Exists(Path.Combine(install, file)), file);
@@ -40,7 +51,7 @@ namespace Tests
             Assert.False(Directory.Exists(Path.Combine(install, "cache")));
 
             string started = Path.Combine(install, "started.txt");
-            for (int i = 0; i < 100 && !File.Exists(started); i++)
+            for (int i = 0; i < 100 && !(File.Exists(started) && new FileInfo(started).Length > 0); i++)
                 Thread.Sleep(100);
             Assert.Equal("-clear", File.ReadAllText(started).Trim());
         }

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using Download;
+using Download.Models;
 using Xunit;
 
 namespace Tests
@@ -24,7 +26,8 @@ namespace Tests
             byte[] data = ServeFile("big.bin", 2500000);
             var counts = new List<long>();
             int completes = 0;
-            using (var downloader = new Downloader(UpdateServer.Url("big.bin"), UpdateServer.NewFolder()))
+            // The query string is sent but stays out of the file name.
+            using (var downloader = new Downloader(UpdateServer.Url("big.bin?v=2"), UpdateServer.NewFolder()))
             {
                 downloader.DownloadedBytes += (s, e) => { Assert.Equal(data.Length, e.Total); counts.Add(e.DownloadedCount); };
                 downloader.DownloadComplete += (s, e) => completes++;
@@ -57,6 +60,23 @@ namespace Tests
         public async Task Downloader_BadUrlThrows_MissingFileReturnsIncomplete()
         {
             Assert.Throws<ArgumentException>(() => new Downloader("update.zip", UpdateServer.NewFolder()));
+
+            // A piece that fails leaves the helper ready for another go: the file of two pieces
+            // vanishes after the first, and comes back.
+            string file = Path.Combine(UpdateServer.Root, "gone.bin");
+            byte[] data = ServeFile("gone.bin", 1048576 + 100);
+            using (var helper = new DownloadHelper(UpdateServer.Url("gone.bin"), UpdateServer.NewFolder()))
+            {
+                Action<object, DownloadedBytesEventArgs> remove = (s, e) => File.Delete(file);
+                helper.DownloadedBytes += remove;
+                await Assert.ThrowsAsync<WebException>(() => helper.DownloadAsync());
+                helper.DownloadedBytes -= remove;
+                File.WriteAllBytes(file, data);
+                helper.Url = UpdateServer.Url("gone.bin");
+                await helper.DownloadAsync();
+                Assert.True(helper.IsComplete);
+                Assert.Equal(data, File.ReadAllBytes(helper.DownloadedFileName));
+            }
 
             using (var downloader = new Downloader(UpdateServer.Url("none.zip"), UpdateServer.NewFolder()))
             {

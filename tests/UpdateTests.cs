@@ -30,6 +30,11 @@ namespace Tests
                 zip.PutNextEntry(new ZipEntry("system/lib/"));
                 zip.PutNextEntry(new ZipEntry("system/lib/a.dll"));
                 zip.Write(Encoding.UTF8.GetBytes("nested"), 0, 6);
+                // A file whose folder has no entry of its own, and one whose name leads out of the root.
+                zip.PutNextEntry(new ZipEntry("plugins/p.dll"));
+                zip.Write(Encoding.UTF8.GetBytes("plugin"), 0, 6);
+                zip.PutNextEntry(new ZipEntry("../outside.txt"));
+                zip.Write(Encoding.UTF8.GetBytes("outside"), 0, 7);
                 // A zero-size compressed entry is skipped.
                 zip.PutNextEntry(new ZipEntry("empty.txt") { CompressionMethod = CompressionMethod.Stored, Size = 0, Crc = 0 });
             }
@@ -44,7 +49,7 @@ namespace Tests
             }
             Assert.Equal(2, model.MajorVersion);
 
-            string root = UpdateServer.NewFolder();
+            string root = Directory.CreateDirectory(Path.Combine(UpdateServer.NewFolder(), "install")).FullName;
             File.WriteAllText(Path.Combine(root, "MobilePickerTools.exe"), "old main");
             using (var downloader = new Downloader(model.UpdateAppUrl, savePath))
             {
@@ -55,6 +60,8 @@ namespace Tests
 
             Assert.Equal("new main", File.ReadAllText(Path.Combine(root, "MobilePickerTools.exe")));
             Assert.Equal("nested", File.ReadAllText(Path.Combine(root, "system", "lib", "a.dll")));
+            Assert.Equal("plugin", File.ReadAllText(Path.Combine(root, "plugins", "p.dll")));
+            Assert.False(File.Exists(Path.Combine(root, "..", "outside.txt")));
             Assert.False(File.Exists(Path.Combine(root, "empty.txt")));
         }
     }

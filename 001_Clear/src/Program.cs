@@ -10,8 +10,8 @@ namespace Clear
     {
         static void Main(string[] args)
         {
-            // Any exception skips every remaining step, including the restart, and exits without
-            // output.
+            // A file or folder that cannot be deleted is reported and left; any other exception
+            // skips every remaining step, including the restart, and exits without output.
             try
             {
                 // The marker is written before any deletion, so it records the run even when a
@@ -96,29 +96,36 @@ namespace Clear
         {
             foreach (var file in files)
             {
-                var fi = new FileInfo(file);
-                if (!File.Exists(file))
+                try
                 {
-                    // pass
-                }
+                    var fi = new FileInfo(file);
+                    if (!File.Exists(file))
+                    {
+                        // pass
+                    }
 
-                else
-                {
-                    // With no exclusions at all, every listed file is deleted.
-                    if (excepts == null || excepts.Any() == false)
-                    {
-                        File.Delete(file);
-                        Console.WriteLine("删除文件 " + file);
-                    }
-                    else if (excepts.Any(x => x.FullName.ToLower() == fi.FullName.ToLower()))
-                    {
-                        continue;
-                    }
                     else
                     {
-                        File.Delete(file);
-                        Console.WriteLine("删除文件 " + file);
+                        // With no exclusions at all, every listed file is deleted.
+                        if (excepts == null || excepts.Any() == false)
+                        {
+                            File.Delete(file);
+                            Console.WriteLine("删除文件 " + file);
+                        }
+                        else if (excepts.Any(x => x.FullName.ToLower() == fi.FullName.ToLower()))
+                        {
+                            continue;
+                        }
+                        else
+                        {
+                            File.Delete(file);
+                            Console.WriteLine("删除文件 " + file);
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("删除文件失败 " + file + " " + ex.Message);
                 }
             }
         }
@@ -139,28 +146,35 @@ namespace Clear
             // A folder removed after it was listed, or never present, is skipped without error.
             foreach (var folder in folders)
             {
-                DirectoryInfo di = new DirectoryInfo(folder);
-                if (!di.Exists)
+                try
                 {
+                    DirectoryInfo di = new DirectoryInfo(folder);
+                    if (!di.Exists)
+                    {
 
-                }
-                else
-                {
-                    // With no exclusions at all, every listed folder is deleted.
-                    if (excepts == null || excepts.Any() == false)
-                    {
-                        di.Delete(recursive);
-                        Console.WriteLine("删除目录 " + di.FullName);
-                    }
-                    else if (exceptsDirInfo.Any(x => x.FullName.ToLower() == di.FullName.ToLower()))
-                    {
-                        continue;
                     }
                     else
                     {
-                        di.Delete(recursive);
-                        Console.WriteLine("删除目录 " + di.FullName);
+                        // With no exclusions at all, every listed folder is deleted.
+                        if (excepts == null || excepts.Any() == false)
+                        {
+                            di.Delete(recursive);
+                            Console.WriteLine("删除目录 " + di.FullName);
+                        }
+                        else if (exceptsDirInfo.Any(x => x.FullName.ToLower() == di.FullName.ToLower()))
+                        {
+                            continue;
+                        }
+                        else
+                        {
+                            di.Delete(recursive);
+                            Console.WriteLine("删除目录 " + di.FullName);
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("删除目录失败 " + folder + " " + ex.Message);
                 }
             }
         }

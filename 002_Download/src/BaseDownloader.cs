@@ -75,29 +75,35 @@ namespace Download
             // Near the end of the file the server sends only what remains.
             request.AddRange(from, to);
             HttpWebResponse response = (HttpWebResponse)request.GetResponse() as HttpWebResponse;
-            System.IO.Stream stream = response.GetResponseStream();
-
-            long total = response.ContentLength;
-            // Reads in 100-byte steps until Read returns 0. A short read can happen before the end
-            // too.
-            int readcount = 100;
-            byte[] readbytes = new byte[readcount];
-            int count = 0;
-            len = stream.Read(readbytes, 0, readbytes.Length);
-            while (len > 0)
+            try
             {
-                count += len;
-                // A short read fills only part of the buffer, so only the first len bytes are
-                // kept.
-                if (len < readcount)
-                    bytes.AddRange(readbytes.Take(len));
-                else
-                    bytes.AddRange(readbytes);
+                System.IO.Stream stream = response.GetResponseStream();
+
+                long total = response.ContentLength;
+                // Reads in 100-byte steps until Read returns 0. A short read can happen before the end
+                // too.
+                int readcount = 100;
+                byte[] readbytes = new byte[readcount];
+                int count = 0;
                 len = stream.Read(readbytes, 0, readbytes.Length);
+                while (len > 0)
+                {
+                    count += len;
+                    // A short read fills only part of the buffer, so only the first len bytes are
+                    // kept.
+                    if (len < readcount)
+                        bytes.AddRange(readbytes.Take(len));
+                    else
+                        bytes.AddRange(readbytes);
+                    len = stream.Read(readbytes, 0, readbytes.Length);
+                }
+                // Equals bytes.Count.
+                return count;
             }
-            response.Close();
-            // Equals bytes.Count.
-            return count;
+            finally
+            {
+                response.Close();
+            }
         }
 
         #endregion

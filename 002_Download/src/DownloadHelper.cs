@@ -137,38 +137,47 @@ namespace Download
             long times = FileSize / _lengthPerDownload;
             if (FileSize % _lengthPerDownload > 0)
                 times++;
+            // The count starts again, so a download that failed part way can be run again.
+            _downloadedBytesCount = 0;
             _isDownloading = true;
-            for (int i = 0; i < times; i++)
+            try
             {
-                // The cast comes before the multiply. Without it, i * 1048576 overflows int at i =
-                // 2048.
-                long start = (long)i * _lengthPerDownload;
-                long end = (long)(i + 1) * _lengthPerDownload - 1;
-                var task = Download(start, end);
-                // Pieces are awaited one at a time, so writes to the shared _stream and updates to
-                // _downloadedBytesCount never overlap.
-                await task;
-                if (task.IsCompleted)
+                for (int i = 0; i < times; i++)
                 {
-                    // Completion is judged by the running byte count reaching FileSize. The stream
-                    // is flushed and closed before the event, so handlers see the whole file.
-                    if (_downloadedBytesCount >= FileSize)
+                    // The cast comes before the multiply. Without it, i * 1048576 overflows int at i =
+                    // 2048.
+                    long start = (long)i * _lengthPerDownload;
+                    long end = (long)(i + 1) * _lengthPerDownload - 1;
+                    var task = Download(start, end);
+                    // Pieces are awaited one at a time, so writes to the shared _stream and updates to
+                    // _downloadedBytesCount never overlap.
+                    await task;
+                    if (task.IsCompleted)
                     {
-                        _stream.Flush();
-                        _stream.Close();
-                        _stream.Dispose();
-                        DownloadComplete?.Invoke(this, new DownloadCompleteEventArgs()
+                        // Completion is judged by the running byte count reaching FileSize. The stream
+                        // is flushed and closed before the event, so handlers see the whole file.
+                        if (_downloadedBytesCount >= FileSize)
                         {
-                            Url = Url,
-                            Total = FileSize,
-                        });
+                            _stream.Flush();
+                            _stream.Close();
+                            _stream.Dispose();
+                            DownloadComplete?.Invoke(this, new DownloadCompleteEventArgs()
+                            {
+                                Url = Url,
+                                Total = FileSize,
+                            });
 
-                        // Only reset here. Until then the Url and SavePath setters throw.
-                        _isDownloading = false;
-                        // Set through the field, so no PropertyChanged is raised for IsComplete.
-                        _isComplete = true;
+                            _isDownloading = false;
+                            // Set through the field, so no PropertyChanged is raised for IsComplete.
+                            _isComplete = true;
+                        }
                     }
                 }
+            }
+            finally
+            {
+                // Cleared however the loop ends. Until then the Url and SavePath setters throw.
+                _isDownloading = false;
             }
         }
 
@@ -214,6 +223,8 @@ namespace Download
         {
             if (string.IsNullOrEmpty(url))
                 throw new System.ArgumentException("没有指定Url");
+            // The query string is no part of the file name.
+            url = url.Split('?')[0];
             var index = url.LastIndexOf("/");
             if (index <= 0)
                 throw new System.ArgumentException("Url格式不正确");

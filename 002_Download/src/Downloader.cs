@@ -48,12 +48,17 @@ namespace Download
             _isRunning = true;
             // The helper raises DownloadComplete before it returns, so IsComplete already tells
             // whether the file is whole; a failed HEAD fetches nothing and leaves it false.
-            await _helper.DownloadAsync();
-            // FileName and FullName are filled only after a finished download.
-            FileName = _helper.FileName;
-            FullName = _helper.DownloadedFileName;
-
-            _isRunning = false;
+            try
+            {
+                await _helper.DownloadAsync();
+                // FileName and FullName are filled only after a finished download.
+                FileName = _helper.FileName;
+                FullName = _helper.DownloadedFileName;
+            }
+            finally
+            {
+                _isRunning = false;
+            }
         }
 
         /// <summary>

@@ -13,55 +13,68 @@ namespace UpdateTool.Common
         /// <param name="unzippath">解压到指定的文件夹绝对路径</param>
         public static void UnZip(string zipfilepath, string unzippath)
         {
+            // 只解压到 unzippath 之内，路径指向其外的条目跳过
+            string root = Path.GetFullPath(unzippath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             FileStream fileStreamIn = new FileStream(zipfilepath, FileMode.Open, FileAccess.Read);
             ZipInputStream zipInStream = new ZipInputStream(fileStreamIn);
             ZipEntry entry;
-            while ((entry = zipInStream.GetNextEntry()) != null)
+            try
             {
-                string fileName = Path.GetFileName(entry.Name);
-                if (entry.IsDirectory)//是目录 
+                while ((entry = zipInStream.GetNextEntry()) != null)
                 {
-                    string directoryPath = Path.Combine(unzippath, entry.Name);
-                    Directory.CreateDirectory(directoryPath);
-                }
-                else
-                if (fileName != String.Empty)
-                {
-                    if (entry.CompressedSize == 0)
+                    string fileName = Path.GetFileName(entry.Name);
+                    if (entry.IsDirectory)//是目录 
                     {
-                        continue;
+                        string directoryPath = Path.GetFullPath(Path.Combine(unzippath, entry.Name));
+                        if (!directoryPath.StartsWith(root))
+                            continue;
+                        Directory.CreateDirectory(directoryPath);
                     }
-
-                    try
+                    else
+                    if (fileName != String.Empty)
                     {
-
-                        string filePath = Path.Combine(unzippath, entry.Name);
-                        using (FileStream fileStreamOut = File.Create(filePath))
+                        if (entry.CompressedSize == 0)
                         {
-                            int count = 2048;
-                            byte[] data = new byte[2048];
-                            while (true)
+                            continue;
+                        }
+
+                        try
+                        {
+
+                            string filePath = Path.GetFullPath(Path.Combine(unzippath, entry.Name));
+                            if (!filePath.StartsWith(root))
+                                continue;
+                            // 压缩包里可能没有文件所在目录的条目
+                            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                            using (FileStream fileStreamOut = File.Create(filePath))
                             {
-                                count = zipInStream.Read(data, 0, data.Length);
-                                if (count > 0)
+                                int count = 2048;
+                                byte[] data = new byte[2048];
+                                while (true)
                                 {
-                                    fileStreamOut.Write(data, 0, count);
-                                }
-                                else
-                                {
-                                    break;
+                                    count = zipInStream.Read(data, 0, data.Length);
+                                    if (count > 0)
+                                    {
+                                        fileStreamOut.Write(data, 0, count);
+                                    }
+                                    else
+                                    {
+                                        break;
+                                    }
                                 }
                             }
                         }
-                    }
-                    catch
-                    {
-                        // ignored
+                        catch
+                        {
+                            // ignored
+                        }
                     }
                 }
             }
-
-            zipInStream.Close();
+            finally
+            {
+                zipInStream.Close();
+            }
         }
     }
 }
