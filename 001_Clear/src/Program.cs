@@ -60,13 +60,13 @@ namespace Clear
         {
             // Files and folders are deleted in the install directory, which is the parent of this
             // program's folder, not in this program's own folder.
-            string selfDir = GetParentDir(GetCurrentDirectory());
+            string installDir = GetParentDir(GetCurrentDirectory());
 
             #region 删除文件
             {
 
                 // .pdb files are never listed, so they always survive the cleanup.
-                List<string> files = Directory.GetFiles(selfDir).Where(x => !x.EndsWith(".pdb")).ToList();
+                List<string> files = Directory.GetFiles(installDir).Where(x => !x.EndsWith(".pdb")).ToList();
                 List<FileInfo> excepts = new List<FileInfo>();
                 // Files whose full path matches an entry here, ignoring case, are kept.
                 excepts.Add(new FileInfo(Path.Combine(GetParentDir(GetCurrentDirectory()), "MobilePickerTools.exe.config")));
@@ -80,7 +80,7 @@ namespace Clear
 
             #region 删除目录
             {
-                List<string> folders = Directory.GetDirectories(selfDir).ToList();
+                List<string> folders = Directory.GetDirectories(installDir).ToList();
                 List<string> excepts = new List<string>();
                 // These top-level folders are kept along with everything inside them. Any other
                 // folder is removed with its contents.
