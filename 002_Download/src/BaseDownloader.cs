@@ -65,21 +65,17 @@ namespace Download
                 throw new System.ArgumentException("没有指定Url");
             // The caller's list is replaced, not appended to.
             bytes = new List<byte>();
-            long from = start;
-            long to = end;
             int len = 0;
             HttpWebRequest request = HttpWebRequest.Create(url) as HttpWebRequest;
             request.KeepAlive = false;
             request.Method = "GET";
             // Sets an inclusive Range header. For example, 0 to 1048575 asks for 1,048,576 bytes.
             // Near the end of the file the server sends only what remains.
-            request.AddRange(from, to);
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse() as HttpWebResponse;
+            request.AddRange(start, end);
+            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
             try
             {
                 System.IO.Stream stream = response.GetResponseStream();
-
-                long total = response.ContentLength;
                 // Reads in 100-byte steps until Read returns 0. A short read can happen before the end
                 // too.
                 int readcount = 100;

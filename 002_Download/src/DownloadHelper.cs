@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.IO;
-using Download;
 
 namespace Download
 {
@@ -228,8 +227,7 @@ namespace Download
             var index = url.LastIndexOf("/");
             if (index <= 0)
                 throw new System.ArgumentException("Url格式不正确");
-            string filename = url.Substring(index + 1);
-            _filename = filename;
+            _filename = url.Substring(index + 1);
         }
 
         /// <summary>
@@ -241,8 +239,7 @@ namespace Download
             // Any failure reports 0, so DownloadAsync then requests nothing.
             try
             {
-                long count = _downloader.GetFileSize();
-                return count;
+                return _downloader.GetFileSize();
             }
             catch
             {

@@ -1,4 +1,3 @@
-using Download;
 using Download.Models;
 using System;
 using System.Threading.Tasks;
