@@ -46,8 +46,7 @@ namespace UpdateTool
                 }
                 else
                 {
-                    Task task = Task.Factory.StartNew(() => { Thread.Sleep(1000); });
-                    await task;
+                    await Task.Factory.StartNew(() => { Thread.Sleep(1000); });
                 }
 
                 if (string.IsNullOrEmpty(Constant.ZipUrl))
@@ -121,20 +120,15 @@ namespace UpdateTool
         private async Task Info(string msg)
         {
             _view.Info = msg+"，5 秒后退出……";
-            Task task = Task.Factory.StartNew(() => { Thread.Sleep(1000); });
-            await task;
+            await Task.Factory.StartNew(() => { Thread.Sleep(1000); });
             _view.Info = msg + "，4 秒后退出……";
-            task = Task.Factory.StartNew(() => { Thread.Sleep(1000); });
-            await task;
+            await Task.Factory.StartNew(() => { Thread.Sleep(1000); });
             _view.Info = msg + "，3 秒后退出……";
-            task = Task.Factory.StartNew(() => { Thread.Sleep(1000); });
-            await task;
+            await Task.Factory.StartNew(() => { Thread.Sleep(1000); });
             _view.Info = msg + "，2 秒后退出……";
-            task = Task.Factory.StartNew(() => { Thread.Sleep(1000); });
-            await task;
+            await Task.Factory.StartNew(() => { Thread.Sleep(1000); });
             _view.Info = msg + "，1 秒后退出……";
-            task = Task.Factory.StartNew(() => { Thread.Sleep(1000); });
-            await task;
+            await Task.Factory.StartNew(() => { Thread.Sleep(1000); });
         }
 
         private async Task CheckShouldUpdate()
@@ -154,13 +148,12 @@ namespace UpdateTool
             string root = di.Parent.Parent.FullName;
             string app = Path.Combine(root, "MobilePickerTools.exe");
 
-            FileVersionInfo fvi = System.Diagnostics.FileVersionInfo.GetVersionInfo(app);
+            FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(app);
             int r = CompareVersion(fvi, model);
             if (r != -1)
                 return;
 
-            string url = model.UpdateAppUrl;
-            Constant.ZipUrl = url;
+            Constant.ZipUrl = model.UpdateAppUrl;
             Constant.MainAppName = app;
 
         }
@@ -183,16 +176,16 @@ namespace UpdateTool
         }
 
 
-        private int CompareVersion(FileVersionInfo fvi1, UpdateInfoModel fvi2)
+        private int CompareVersion(FileVersionInfo fvi, UpdateInfoModel model)
         {
-            if (fvi1.ProductMajorPart > fvi2.MajorVersion) return 1;
-            else if (fvi1.ProductMajorPart < fvi2.MajorVersion) return -1;
-            else if (fvi1.ProductMinorPart > fvi2.MinorVersion) return 1;
-            else if (fvi1.ProductMinorPart < fvi2.MinorVersion) return -1;
-            else if (fvi1.ProductBuildPart > fvi2.BuildVersion) return 1;
-            else if (fvi1.ProductBuildPart < fvi2.BuildVersion) return -1;
-            else if (fvi1.ProductPrivatePart > fvi2.PrivateVersion) return 1;
-            else if (fvi1.ProductPrivatePart < fvi2.PrivateVersion) return -1;
+            if (fvi.ProductMajorPart > model.MajorVersion) return 1;
+            else if (fvi.ProductMajorPart < model.MajorVersion) return -1;
+            else if (fvi.ProductMinorPart > model.MinorVersion) return 1;
+            else if (fvi.ProductMinorPart < model.MinorVersion) return -1;
+            else if (fvi.ProductBuildPart > model.BuildVersion) return 1;
+            else if (fvi.ProductBuildPart < model.BuildVersion) return -1;
+            else if (fvi.ProductPrivatePart > model.PrivateVersion) return 1;
+            else if (fvi.ProductPrivatePart < model.PrivateVersion) return -1;
             else return 0;
         }
 
@@ -206,8 +199,7 @@ namespace UpdateTool
                     ProgressBar.Value = _view.Max;
                     break;
                 }
-                Task task = Task.Factory.StartNew(() => { Thread.Sleep(10); });
-                await task;
+                await Task.Factory.StartNew(() => { Thread.Sleep(10); });
                 if (ProgressBar.Value < ProgressBar.Maximum)
                 {
                     double val = ProgressBar.Value + 100;
