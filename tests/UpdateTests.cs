@@ -17,7 +17,7 @@ namespace Tests
             // The server's files: the update XML and, beside it, the zip that it names.
             string serverDir = Path.Combine(UpdateServer.Root, "update", "mobilepickertools");
             Directory.CreateDirectory(serverDir);
-            Utility.XmlSerilizeObj(Path.Combine(serverDir, "mobilepickertools.xml"), new UpdateInfoModel
+            Utility.XmlSerializeObj(Path.Combine(serverDir, "mobilepickertools.xml"), new UpdateInfoModel
             {
                 UpdateAppUrl = UpdateServer.Url("update/mobilepickertools/update.zip"),
                 MajorVersion = 2,

@@ -11,7 +11,7 @@ namespace Tests
         public void UpdateInfoModel_RoundTripsThroughXml()
         {
             string file = Path.Combine(UpdateServer.NewFolder(), "update.xml");
-            Utility.XmlSerilizeObj(file, new UpdateInfoModel
+            Utility.XmlSerializeObj(file, new UpdateInfoModel
             {
                 UpdateAppUrl = "http://127.0.0.1:9003/update.zip",
                 MajorVersion = 1,

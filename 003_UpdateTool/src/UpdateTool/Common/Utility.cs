@@ -37,7 +37,7 @@ namespace UpdateTool.Common
         /// <param name="filename">序列化后文件保存地址及名称</param>
         /// <param name="entity">强类型实体类</param>
         /// <typeparam name="T">强类型实体</typeparam>
-        public static void XmlSerilizeObj<T>(string filename, T entity) where T : new()
+        public static void XmlSerializeObj<T>(string filename, T entity) where T : new()
         {
             try
             {
