@@ -69,11 +69,11 @@ namespace Clear
                 List<string> files = Directory.GetFiles(installDir).Where(x => !x.EndsWith(".pdb")).ToList();
                 List<FileInfo> excepts = new List<FileInfo>();
                 // Files whose full path matches an entry here, ignoring case, are kept.
-                excepts.Add(new FileInfo(Path.Combine(GetParentDir(GetCurrentDirectory()), "MobilePickerTools.exe.config")));
-                excepts.Add(new FileInfo(Path.Combine(GetParentDir(GetCurrentDirectory()), "MobilePickerTools.exe")));
-                excepts.Add(new FileInfo(Path.Combine(GetParentDir(GetCurrentDirectory()), "清水蛙.url")));
-                excepts.Add(new FileInfo(Path.Combine(GetParentDir(GetCurrentDirectory()), "Uninstall.dat")));
-                excepts.Add(new FileInfo(Path.Combine(GetParentDir(GetCurrentDirectory()), "Uninstall.exe")));
+                excepts.Add(new FileInfo(Path.Combine(installDir, "MobilePickerTools.exe.config")));
+                excepts.Add(new FileInfo(Path.Combine(installDir, "MobilePickerTools.exe")));
+                excepts.Add(new FileInfo(Path.Combine(installDir, "清水蛙.url")));
+                excepts.Add(new FileInfo(Path.Combine(installDir, "Uninstall.dat")));
+                excepts.Add(new FileInfo(Path.Combine(installDir, "Uninstall.exe")));
                 DeleteFiles(files, excepts);
             }
             #endregion
@@ -84,9 +84,9 @@ namespace Clear
                 List<string> excepts = new List<string>();
                 // These top-level folders are kept along with everything inside them. Any other
                 // folder is removed with its contents.
-                excepts.Add(Path.Combine(GetParentDir(GetCurrentDirectory()), "本地数据"));
-                excepts.Add(Path.Combine(GetParentDir(GetCurrentDirectory()), "system"));
-                excepts.Add(Path.Combine(GetParentDir(GetCurrentDirectory()), "icon"));
+                excepts.Add(Path.Combine(installDir, "本地数据"));
+                excepts.Add(Path.Combine(installDir, "system"));
+                excepts.Add(Path.Combine(installDir, "icon"));
                 DeleteFolders(folders, excepts, true);
             }
             #endregion
