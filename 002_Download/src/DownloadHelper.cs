@@ -166,7 +166,6 @@ namespace Download
                                 Total = FileSize,
                             });
 
-                            _isDownloading = false;
                             // Set through the field, so no PropertyChanged is raised for IsComplete.
                             _isComplete = true;
                         }
